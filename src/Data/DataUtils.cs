@@ -675,6 +675,14 @@ namespace MyDock.Data
 					{
 						DockShortcutList Shortcuts = Default_LoadItems_Internal(DataUtils.COMMON_DATA_SHORTCUTS);
 						DockShortcutList Result = Shortcuts;
+						// Shortcuts from the additional default folders are added unless their
+						// target is already gathered or already in the loaded categories.
+						foreach (String PathSearch in new String[] { DataUtils.COMMON_DATA_ADDLDEFAULTSHORTCUTS, DataUtils.USER_DATA_ADDLDEFAULTSHORTCUTS })
+							{
+								List<DockShortcutData> Additional = Default_LoadItems_AdditionalFolder(PathSearch).Shortcuts;
+								Default_ScreenShortcutsFromExisting(Additional, Result.Shortcuts, DataUtils.DockData.Categories);
+								Result.Shortcuts.AddRange(Additional);
+							}
 						return Result;
 					}
 
