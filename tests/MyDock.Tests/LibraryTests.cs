@@ -38,14 +38,13 @@ namespace MyDock.Tests
 		[Fact]
 		public void ErrorLogAppendsEntriesSetApart()
 		{
-			if (File.Exists(Error.ErrorPath))
-				File.Delete(Error.ErrorPath);
+			long Start = File.Exists(Error.ErrorPath) ? File.ReadAllText(Error.ErrorPath).Length : 0;
 			Exception Thrown;
 			try { throw new InvalidOperationException("broken state"); }
 			catch (Exception eX) { Thrown = eX; }
 			Error.Log("Loading", "first message", Thrown);
 			Error.Log("Saving", "second message");
-			string Text = File.ReadAllText(Error.ErrorPath);
+			string Text = File.ReadAllText(Error.ErrorPath).Substring((int)Start);
 			Assert.Contains("Context:\tLoading", Text);
 			Assert.Contains("Message:\tfirst message", Text);
 			Assert.Contains("Exception:\tbroken state", Text);
@@ -59,7 +58,7 @@ namespace MyDock.Tests
 		[Fact]
 		public void RegistrySettingsSaveLoadAndDelete()
 		{
-			string Key = "Software\\MyDockTests\\" + Guid.NewGuid().ToString("N");
+			string Key = "Software\\MyDockTests" + Guid.NewGuid().ToString("N");
 			Utils.SettingsHelp.SaveCU(Key, "Name", "dock");
 			Utils.SettingsHelp.SaveCU(Key, "Names", new string[] { "a", "b" });
 			Utils.SettingsHelp.SaveCU(Key, "Size", 48);
@@ -74,7 +73,7 @@ namespace MyDock.Tests
 
 			Utils.SettingsHelp.DeleteValueCU(Key, "Name");
 			Assert.Equal("gone", Utils.SettingsHelp.LoadCU(Key, "Name", "gone"));
-			Utils.SettingsHelp.DeleteKeyCU("Software\\MyDockTests", Key.Substring(Key.LastIndexOf('\\') + 1));
+			Utils.SettingsHelp.DeleteKeyCU("Software", Key.Substring("Software\\".Length));
 			Assert.Equal(0, Utils.SettingsHelp.LoadCU(Key, "Size", 0));
 			Assert.False(Utils.SettingsHelp.LoadCU(Key, "AutoHide", false));
 		}
