@@ -124,7 +124,7 @@ int Shell_Execute(const wchar16 *Path, const wchar16 *Arguments, const wchar16 *
 				setsid();
 				if (working[0] && chdir(working) != 0) error = errno;
 				else { execvp(path, argv); error = errno; }
-				if (write(report[1], &error, sizeof error) < 0) _exit(127);
+				(void)!write(report[1], &error, sizeof error);
 				_exit(127);
 			}
 			_exit(0);
