@@ -341,12 +341,12 @@ int ShellGraphics_SetImageSizeMode(int FindLargeImages)
 	return 1;
 }
 
-/* A new bottom-up 32-bit buffer: the handle is the buffer, the bits its top row (last in memory). */
+/* A new bottom-up 32-bit buffer: the handle and the bits are both its start, the bottom row. */
 static uint32_t *NewDIB(int width, int height, void **BitmapHandle, void **BitsOut, int *Width, int *Height)
 {
 	uint32_t *pixels = malloc((size_t)width * height * 4);
 	*BitmapHandle = pixels;
-	*BitsOut = pixels + (size_t)(height - 1) * width;
+	*BitsOut = pixels;
 	*Width = width;
 	*Height = height;
 	return pixels;

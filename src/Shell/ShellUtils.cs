@@ -23,8 +23,9 @@ namespace MyDock.Shell {
 
                 Bitmap BM;
                 // The negative stride reads the buffer bottom-up, since the DIB rows are stored
-                // upside down. The Bitmap wraps the native memory without copying it.
-                BM = new Bitmap(width, height, -4 * width, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, Scan0);
+                // upside down, so the first row given is the top row, last in memory. The Bitmap
+                // wraps the native memory without copying it.
+                BM = new Bitmap(width, height, -4 * width, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, Scan0 + (height - 1) * 4 * width);
 
                 if (BM == null || BM.Width == 0 || BM.Height == 0) {
                     if (BM != null) {
