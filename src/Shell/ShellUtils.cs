@@ -50,6 +50,7 @@ namespace MyDock.Shell {
                 Graphics G = Graphics.FromImage(output);
                 G.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
                 G.DrawImage(Bitmap, new Rectangle(0, 0, Bitmap.Width, Bitmap.Height), 0, 0, Bitmap.Width, Bitmap.Height, GraphicsUnit.Pixel);
+                G.Dispose();
                 return output;
             }
         }
@@ -67,7 +68,8 @@ namespace MyDock.Shell {
                 ShellGraphics_LoadIconFromFile(Path, Index, ref hBm, ref pBits, ref Width, ref Height);
                 // The copy is made before FreeDIB, because the wrapped bitmap points into memory
                 // that FreeDIB releases.
-                BM = GraphicHelpers.CopyBitmap(GraphicHelpers.BitmapFromDIB32(Width, Height, pBits));
+                using (Bitmap Wrapped = GraphicHelpers.BitmapFromDIB32(Width, Height, pBits))
+                    BM = GraphicHelpers.CopyBitmap(Wrapped);
                 if (hBm != IntPtr.Zero)
                     GraphicHelpers.FreeDIB(ref hBm);
             } catch (Exception) { }
@@ -93,7 +95,8 @@ namespace MyDock.Shell {
                 IntPtr pBits = IntPtr.Zero;
                 IntPtr hBm = IntPtr.Zero;
                 ShellGraphics_LoadIconOfFile(Path, Pidl, ref hBm, ref pBits, ref Width, ref Height);
-                BM = GraphicHelpers.CopyBitmap(GraphicHelpers.BitmapFromDIB32(Width, Height, pBits));
+                using (Bitmap Wrapped = GraphicHelpers.BitmapFromDIB32(Width, Height, pBits))
+                    BM = GraphicHelpers.CopyBitmap(Wrapped);
                 if (hBm != IntPtr.Zero)
                     GraphicHelpers.FreeDIB(ref hBm);
             } catch (Exception) { }
