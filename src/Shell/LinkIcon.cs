@@ -20,16 +20,16 @@ namespace MyDock.Shell
 			get {
 				//Bitmap Loading:
 				//When already loaded, return last used bitmap instantly.
-				if (AllowCacheBitmap)
-				{
-					// With caching on, a size that was already tried returns its result, even
-					// null, without reloading.
-					if (_BitmapLoadTried) return _Bitmap;
-					_BitmapLoadTried = true;
-				}
-				//Load:
 				lock (ImageLoadLock)
 				{
+					if (AllowCacheBitmap)
+					{
+						// With caching on, a size that was already tried returns its result, even
+						// null, without reloading, once any load under way has finished.
+						if (_BitmapLoadTried) return _Bitmap;
+						_BitmapLoadTried = true;
+					}
+					//Load:
 					try
 					{
 						//If we already have a bitmap, dispose it first.
