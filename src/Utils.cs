@@ -64,11 +64,10 @@ namespace MyDock
 
 		public static bool IsWin7()
 		{
-			// True only on NT with a major version of at least 6 and, by this check, a minor
-			// version of at least 1.
+			// True only on NT with a version of 6.1 or higher.
 			return !(osInfo.Platform != PlatformID.Win32NT
 			                           || osInfo.Version.Major < 6
-			                           || osInfo.Platform == PlatformID.Win32NT
+			                           || osInfo.Version.Major == 6
 			                           && osInfo.Version.Minor < 1);
 		}
 
