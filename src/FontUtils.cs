@@ -74,9 +74,13 @@ namespace MyDock
 			if (ret == null)
 				ret = Font;
 			// If the result is not a Segoe UI family (for example, the font was substituted), the
-			// original font is kept.
+			// original font is kept and the new one disposed.
 			if (!ret.FontFamily.Name.Contains("Segoe UI"))
+			{
+				if (ret != Font)
+					ret.Dispose();
 				ret = Font;
+			}
 			return ret;
 		}
 
