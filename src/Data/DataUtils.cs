@@ -399,10 +399,10 @@ namespace MyDock.Data
 						// Create the data folders if they don't already exist.
 						DataUtils.CreateFolders();
 
-						// Save to folder.
-						DataUtils.User_SaveDockContents();
-						// The event is raised and true is returned whatever User_SaveDockContents
-						// reported. LastException carries the outcome.
+						// Save to folder. A failed save returns false without raising the event;
+						// LastException tells why.
+						if (!DataUtils.User_SaveDockContents())
+							return false;
 						if (DataUtils.DockDataSaved != null)
 							{
 								DataUtils.DockDataSaved(null, new EventArgs());
@@ -531,7 +531,7 @@ namespace MyDock.Data
 								// names, so the backup name cannot escape the backups folder or
 								// fail on create. A name made up only of these characters is
 								// rejected.
-								BackupName = BackupName.Replace("?", "");
+								BackupName = BackupName.Replace("\"", "");
 								BackupName = BackupName.Replace("\\", "");
 								BackupName = BackupName.Replace("/", "");
 								BackupName = BackupName.Replace(":", "");
