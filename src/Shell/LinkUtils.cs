@@ -49,15 +49,15 @@ namespace MyDock.Shell {
         }
 
         public static bool ExecuteLink(LinkTarget Link) {
+            bool retval = false;
             try {
                 if (!DoesLinkExist(Link))
                     return false;
                 using (Pidl pid = Link.Pidl)
-                    Shell_Execute(Link.PathResolved, Link.ArgumentsResolved, Link.WorkingPathResolved, pid.PidlPtr);
+                    retval = Shell_Execute(Link.PathResolved, Link.ArgumentsResolved, Link.WorkingPathResolved, pid.PidlPtr);
             } catch { }
-            // This still returns true when the execute call throws or reports failure. It returns
-            // false only when the target is missing.
-            return true;
+            // False when the target is missing, or when the execute call throws or reports failure.
+            return retval;
         }
 
         public static string GetLinkTitle(Link Link) {
