@@ -105,11 +105,11 @@ namespace MyDock
 
 					// The capacity matches the size just reported, so the second call fits unless
 					// the path changes between the calls.
-					StringBuilder bSize = new StringBuilder(iSize);
-					if (0 == GetDefaultUserProfileDirectory(bSize, ref iSize))
+					StringBuilder sbPath = new StringBuilder(iSize);
+					if (0 == GetDefaultUserProfileDirectory(sbPath, ref iSize))
 						return "";
 
-					string sDefPath = bSize.ToString();
+					string sDefPath = sbPath.ToString();
 
 					// Creates the directory if it is missing; if it still does not exist
 					// afterwards, the result is an empty string.

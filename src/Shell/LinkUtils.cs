@@ -207,9 +207,9 @@ namespace MyDock.Shell {
             {
                 linkimg.Path = Path.Combine(Utils.CurrentFolder, "data\\weblink.html");
             } else if (InputtedPath.ToLower().EndsWith(".lnk")) {
-                int iconGrab = 0;
+                int iconIndex = 0;
                 StringBuilder iconPath = new StringBuilder(4000);
-                Shell_GetLnkIcon(InputtedPath, iconPath, ref iconGrab);
+                Shell_GetLnkIcon(InputtedPath, iconPath, ref iconIndex);
                 // If the shortcut has no icon of its own, the icon of its target at index 0 is
                 // used.
                 if (iconPath.ToString() == "") {
@@ -217,7 +217,7 @@ namespace MyDock.Shell {
                     linkimg.Index = 0;
                 } else {
                     linkimg.Path = iconPath.ToString();
-                    linkimg.Index = iconGrab;
+                    linkimg.Index = iconIndex;
                 }
             }
             return linkimg;
@@ -420,8 +420,8 @@ namespace MyDock.Shell {
             // variable whose value covers the dock folder does not claim it first.
             Path = ReplaceI(Path, Utils.CurrentFolder, "%DOCKDIR%");
 
-            var PathAndIndex = new System.Collections.Generic.List<string>();
-            var ValuesAndIndex = new System.Collections.Generic.List<string>();
+            var VariableNames = new System.Collections.Generic.List<string>();
+            var VariableValues = new System.Collections.Generic.List<string>();
 
             foreach (System.Collections.DictionaryEntry EnvVar in Environment.GetEnvironmentVariables()) {
                 var EnvVarKey = (string)EnvVar.Key;
@@ -434,7 +434,7 @@ namespace MyDock.Shell {
                 } catch { continue; }
 
                 int i = 0;
-                foreach (var val in ValuesAndIndex) {
+                foreach (var val in VariableValues) {
                     // The list is kept sorted with the longest values first. A shorter value
                     // nested inside a longer one would otherwise replace part of the path first
                     // and block the longer match.
@@ -444,13 +444,13 @@ namespace MyDock.Shell {
                         break;
                 }
 
-                PathAndIndex.Insert(i, EnvVarKey);
-                ValuesAndIndex.Insert(i, EnvVarValue);
+                VariableNames.Insert(i, EnvVarKey);
+                VariableValues.Insert(i, EnvVarValue);
             }
 
-            for (int i = 0; i < PathAndIndex.Count; i++) {
-                var EnvVarKey = PathAndIndex[i];
-                var EnvVarValue = ValuesAndIndex[i];
+            for (int i = 0; i < VariableNames.Count; i++) {
+                var EnvVarKey = VariableNames[i];
+                var EnvVarValue = VariableValues[i];
                 var ResolveValue = EnvVarValue.ToLower();
                 var ResolveTarget = Path.ToLower();
 
