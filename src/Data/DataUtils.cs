@@ -345,7 +345,6 @@ namespace MyDock.Data
 							{
 								String PathSearch;
 								String AdditionalDir;
-								AdditionalDir = "";
 								AdditionalDir = "Icons";
 								PathSearch = Path.Combine(DataUtils.CurrentFolder, AdditionalDir);
 								try

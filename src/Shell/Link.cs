@@ -189,7 +189,7 @@ namespace MyDock.Shell
 				String sRet = PathResolved;
 				if (_PidlData != null)
 					foreach (byte b in _PidlData)
-						sRet += String.Format("{0:X2}", (int)b);
+						sRet += String.Format("{0:X2}", b);
 				sRet = sRet.ToLower();
 				return (sRet);
 			}
